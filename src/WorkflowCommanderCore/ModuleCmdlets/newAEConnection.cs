@@ -34,7 +34,7 @@ namespace ModuleCmdlets
 		public string saveAsProfile { get; set; }
 
 		[Parameter(ParameterSetName = "new")]
-		public int port { get; set; }
+		public int port { get; set; } = 2217; // the AE's default port
 
 		[Parameter(ParameterSetName = "new", Mandatory = true)]
 		public SecureString password { get; set; }
@@ -96,7 +96,8 @@ namespace ModuleCmdlets
 				
 				if (WFCConnection.message != null) {
 					WriteWarning(WFCConnection.message);
-				}else {
+				}
+				if (WFCConnection.loggedIn) { // a logged in session may still carry a notice
 					WriteWarning("**************************************************************************************");
 					WriteWarning("* WorkflowCommander is a copyrighted work by Jane Doe (contact@workflowcommander.example) *");
 					WriteWarning("* >  Do only continue if you read the disclaimer, manual & licensing information.  < *");
