@@ -56,9 +56,8 @@ namespace WFC.Core
 				StringWriter memwriter = new StringWriter();
 				using (XmlWriter xmlwriter = XmlWriter.Create(memwriter)) {
 					serializer.Serialize(xmlwriter, this);
-					string xml = memwriter.ToString();
 					using (StreamWriter file = new StreamWriter(profilefile)) {
-						file.WriteLine(xml);
+						file.WriteLine(memwriter.ToString());
 					}
 				}
 			} catch (Exception e) {
@@ -79,8 +78,7 @@ namespace WFC.Core
 			try {
 				using (StreamReader file = new StreamReader(profilefile)) {
 					XmlSerializer serializer = new XmlSerializer(typeof(WFCProfile));
-					WFCProfile profile = (WFCProfile)serializer.Deserialize(file);
-					return profile;
+					return (WFCProfile)serializer.Deserialize(file);
 				}
 			} catch (Exception e) {
 				throw e;
