@@ -69,7 +69,7 @@ namespace WFC.Core
 
 
 		/// <summary>
-		/// Readss an XML and deserializes it to an instance of the CLASS
+		/// Reads an XML and deserializes it to an instance of the CLASS
 		/// </summary>
 		/// <param name="profileName">System.String</param> 
 		/// <returns>WFC.Core.WFCProfile</returns>
